@@ -2,13 +2,12 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Nop.Web.Framework.Mvc.ModelBinding;
 using Nop.Web.Framework.Models;
-using Nop.Web.Framework.Models.Extensions;
 namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Models
 {
     /// <summary>
     /// Represents a plugin model
     /// </summary>
-    public class MultiLanguageSitemapSettingsModel:BaseNopModel
+    public record MultiLanguageSitemapSettingsModel:BaseNopModel
     {
         #region Ctor
         public MultiLanguageSitemapSettingsModel()

@@ -32,7 +32,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Controllers
 
         public static CacheKey SitemapMultilanguageModelKey
         {
-            get => new CacheKey($"{SitemapPrefixCacheKey}{nameof(MultiLanguageSitemapController)}", SitemapPrefixCacheKey);
+            get => new CacheKey($"{SitemapPrefixCacheKey}{nameof(MultiLanguageSitemapController)}-{{0}}-{{1}}-{{2}}-{{3}}", SitemapPrefixCacheKey);
         }
 
 

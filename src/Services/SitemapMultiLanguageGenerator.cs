@@ -518,7 +518,7 @@ public class SitemapMultiLanguageGenerator : ISitemapMultiLanguageGenerator
 
         for (var i = 1; i <= sitemapNumber; i++)
         {
-            var url = await XmlHelper.XmlEncodeAsync(urlHelper.RouteUrl("sitemap-xml-default", new { Id = i }, await GetHttpProtocolAsync()));
+            var url = await XmlHelper.XmlEncodeAsync(urlHelper.RouteUrl("sitemapmultilanguages-indexed.xml", new { Id = i }, await GetHttpProtocolAsync()));
 
             writer.WriteStartElement("sitemap");
             writer.WriteElementString("loc", url);

@@ -92,7 +92,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap
         {
             if (widgetZone == null)
                 throw new ArgumentNullException(nameof(widgetZone));
-            return PluginLog.SystemName;
+            return "HreflangTag";
         }
 
         /// <summary>

@@ -72,18 +72,19 @@ startups.ForEach(s => s.Configure(app));
 foreach (var routeProvider in Create<IRouteProvider>().OrderByDescending(p => p.Priority))
     routeProvider.RegisterRoutes(app);
 app.MapAreaControllerRoute("Admin", "Admin", "Admin/{controller=Home}/{action=Index}");
-foreach (var (name, template) in Storefront.Routes)
+foreach (var (name, template) in Platform.StorefrontRoutes)
     app.MapControllerRoute(name, template, new { controller = "Storefront", action = "Page" });
 //stand-in for the vendor's licence server: it registers no serial number, whatever is asked
 app.MapGet("/licence", () => Results.Json(new { registered = false, expired = false }));
-await Storefront.InstallAsync(app.Services.GetRequiredService<BasePlugin>());
+await Platform.InstallAsync(app.Services.GetRequiredService<BasePlugin>());
 app.Run();
 
 public partial class Program;
 
-public static class Storefront
+/// <summary>The platform's part: the storefront routes, installing the plug-in and rendering its widget.</summary>
+public static class Platform
 {
-    public static readonly (string Name, string Template)[] Routes =
+    public static readonly (string Name, string Template)[] StorefrontRoutes =
     [
         ("Homepage", ""), ("CommonSitemap", "sitemap"), ("ProductsSitemap", "sitemap/products"), ("CategoriesSitemap", "sitemap/categories"),
         ("NewsSitemap", "sitemap/news"), ("BlogSitemap", "sitemap/blog"), ("ForumsSitemap", "sitemap/forums"),

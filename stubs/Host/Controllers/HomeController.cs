@@ -28,7 +28,7 @@ public class HomeController(BasePlugin plugin) : Controller
     public async Task<IActionResult> Install()
     {
         if (!plugin.PluginDescriptor.Installed)
-            await Storefront.InstallAsync(plugin);
+            await Platform.InstallAsync(plugin);
         return RedirectToAction(nameof(Index));
     }
 
@@ -36,7 +36,7 @@ public class HomeController(BasePlugin plugin) : Controller
     public async Task<IActionResult> Uninstall()
     {
         if (plugin.PluginDescriptor.Installed)
-            await Storefront.UninstallAsync(plugin);
+            await Platform.UninstallAsync(plugin);
         return RedirectToAction(nameof(Index));
     }
 }

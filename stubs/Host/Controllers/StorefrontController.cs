@@ -14,7 +14,7 @@ public class StorefrontController(LocalizationSettings localizationSettings, IUr
         if (localizationSettings.SeoFriendlyUrlsForLanguagesEnabled && (await path.IsLocalizedUrlAsync(Request.PathBase, false)).IsLocalized)
             path = path.RemoveLanguageSeoCodeFromUrl(Request.PathBase, false);
         var page = path.Trim('/');
-        if (!Storefront.Routes.Any(r => r.Template == page))
+        if (!Platform.StorefrontRoutes.Any(r => r.Template == page))
         {
             if (await urlRecordService.GetBySlugAsync(page) == null)
                 return NotFound();

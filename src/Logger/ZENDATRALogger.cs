@@ -22,11 +22,12 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Logger
         {
             if (!_enabled)
                 return;
+            var logFile = GetLogFilePath();
             await _fileLock.WaitAsync();
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(GetLogFilePath()));
-                await File.AppendAllTextAsync(GetLogFilePath(), $"{DateTime.UtcNow:O} {message}{Environment.NewLine}");
+                Directory.CreateDirectory(Path.GetDirectoryName(logFile));
+                await File.AppendAllTextAsync(logFile, $"{DateTime.UtcNow:O} {message}{Environment.NewLine}");
             }
             finally
             {
@@ -41,11 +42,12 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Logger
 
         public void ClearLogFile()
         {
+            var logFile = GetLogFilePath();
             _fileLock.Wait();
             try
             {
-                if (File.Exists(GetLogFilePath()))
-                    File.WriteAllText(GetLogFilePath(), string.Empty);
+                if (File.Exists(logFile))
+                    File.WriteAllText(logFile, string.Empty);
             }
             finally
             {

@@ -117,22 +117,22 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Controllers
             installer.Update();
 
             var activeStoreScopeConfiguration = _storeContext.ActiveStoreScopeConfiguration;
-            var customTaxSettings = _settingService.LoadSetting<MultiLanguageSitemapSettings>(activeStoreScopeConfiguration);
+            var multiLanguageSitemapSettings = _settingService.LoadSetting<MultiLanguageSitemapSettings>(activeStoreScopeConfiguration);
 
             var model = new MultiLanguageSitemapSettingsModel();
 
             model.ActiveStoreScopeConfiguration = activeStoreScopeConfiguration;
 
-                model.Enabled = customTaxSettings.Enabled;
-                model.EnabledHreflang = customTaxSettings.EnabledHreflang;
-                model.showDebugInfo = customTaxSettings.showDebugInfo;
-                model.SerialNumber = customTaxSettings.SerialNumber;
+                model.Enabled = multiLanguageSitemapSettings.Enabled;
+                model.EnabledHreflang = multiLanguageSitemapSettings.EnabledHreflang;
+                model.showDebugInfo = multiLanguageSitemapSettings.showDebugInfo;
+                model.SerialNumber = multiLanguageSitemapSettings.SerialNumber;
                 model.IsRegisted = this._myPlugin.IsRegisted;
                 model.StoreUrl=this._myPlugin.StoreUrl;
                 if (activeStoreScopeConfiguration > 0)
                 {
-                    model.Enabled_OverrideForStore = _settingService.SettingExists(customTaxSettings, x => x.Enabled, activeStoreScopeConfiguration);
-                    model.EnabledHreflang_OverrideForStore = _settingService.SettingExists(customTaxSettings, x => x.EnabledHreflang, activeStoreScopeConfiguration);
+                    model.Enabled_OverrideForStore = _settingService.SettingExists(multiLanguageSitemapSettings, x => x.Enabled, activeStoreScopeConfiguration);
+                    model.EnabledHreflang_OverrideForStore = _settingService.SettingExists(multiLanguageSitemapSettings, x => x.EnabledHreflang, activeStoreScopeConfiguration);
 
             }
             CheckLicence();
@@ -152,15 +152,15 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Controllers
             }
 
                 var activeStoreScopeConfiguration = _storeContext.ActiveStoreScopeConfiguration;
-                var customTaxSettings = _settingService.LoadSetting<MultiLanguageSitemapSettings>(activeStoreScopeConfiguration);
-                customTaxSettings.Enabled = model.Enabled;
-                customTaxSettings.EnabledHreflang = model.EnabledHreflang;
-                customTaxSettings.showDebugInfo = model.showDebugInfo;
-                customTaxSettings.SerialNumber = string.IsNullOrEmpty(model.SerialNumber) ? "" :model.SerialNumber.Trim();
-                _settingService.SaveSetting(customTaxSettings, x => x.showDebugInfo, 0, false);
-                _settingService.SaveSetting(customTaxSettings, x => x.SerialNumber, 0, false);
-                _settingService.SaveSettingOverridablePerStore(customTaxSettings, x => x.Enabled, model.Enabled_OverrideForStore, activeStoreScopeConfiguration, false);
-                _settingService.SaveSettingOverridablePerStore(customTaxSettings, x => x.EnabledHreflang, model.EnabledHreflang_OverrideForStore, activeStoreScopeConfiguration, false);
+                var multiLanguageSitemapSettings = _settingService.LoadSetting<MultiLanguageSitemapSettings>(activeStoreScopeConfiguration);
+                multiLanguageSitemapSettings.Enabled = model.Enabled;
+                multiLanguageSitemapSettings.EnabledHreflang = model.EnabledHreflang;
+                multiLanguageSitemapSettings.showDebugInfo = model.showDebugInfo;
+                multiLanguageSitemapSettings.SerialNumber = string.IsNullOrEmpty(model.SerialNumber) ? "" :model.SerialNumber.Trim();
+                _settingService.SaveSetting(multiLanguageSitemapSettings, x => x.showDebugInfo, 0, false);
+                _settingService.SaveSetting(multiLanguageSitemapSettings, x => x.SerialNumber, 0, false);
+                _settingService.SaveSettingOverridablePerStore(multiLanguageSitemapSettings, x => x.Enabled, model.Enabled_OverrideForStore, activeStoreScopeConfiguration, false);
+                _settingService.SaveSettingOverridablePerStore(multiLanguageSitemapSettings, x => x.EnabledHreflang, model.EnabledHreflang_OverrideForStore, activeStoreScopeConfiguration, false);
      
                 //now clear settings cache
                 _settingService.ClearCache();

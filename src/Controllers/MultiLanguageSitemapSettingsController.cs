@@ -33,7 +33,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Controllers
         private readonly IStoreContext _storeContext;
         private readonly TestDataPlugin _myPlugin;
         private bool _showDebugInfo;
-        FNSLogger _logger;
+        ZENDATRALogger _logger;
         #endregion
 
         #region Ctor
@@ -58,7 +58,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Controllers
             this._myPlugin = new TestDataPlugin();
             MultiLanguageSitemapSettings settings = _settingService.LoadSetting<MultiLanguageSitemapSettings>();
             _showDebugInfo = settings.showDebugInfo;
-            _logger = new FNSLogger(_showDebugInfo);
+            _logger = new ZENDATRALogger(_showDebugInfo);
         }
 
 

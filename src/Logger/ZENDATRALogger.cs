@@ -56,16 +56,6 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Logger
         }
     }
 
-    /// <summary>
-    /// The same logger under the name the settings controller uses
-    /// </summary>
-    public class FNSLogger : ZENDATRALogger
-    {
-        public FNSLogger(bool enabled) : base(enabled)
-        {
-        }
-    }
-
     public static class PluginLog
     {
         /// <summary>

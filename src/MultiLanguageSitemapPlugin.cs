@@ -58,7 +58,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap
                 rootNode.ChildNodes.Add(companyNode);
             }
 
-            var item1 = new SiteMapNode()
+            var configureNode = new SiteMapNode()
             {
                 Title = await localizationService.GetResourceAsync("Admin.multilanguagesitemap.configure"),
                 ControllerName = "",
@@ -69,7 +69,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap
                 SystemName = "multilanguagesitemap.configure",
                 IconClass = "fa-dot-circle-o",
             };
-            companyNode.ChildNodes.Add(item1);
+            companyNode.ChildNodes.Add(configureNode);
             companyNode.ChildNodes = companyNode.ChildNodes.OrderBy(p => p.Title).ToList();
         }
 

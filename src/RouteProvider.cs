@@ -12,13 +12,12 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap
         /// <param name="endpointRouteBuilder">Route builder</param>
         public void RegisterRoutes(IEndpointRouteBuilder endpointRouteBuilder)
         {
-            var pathBase = string.Empty;
             endpointRouteBuilder.MapControllerRoute("sitemapmultilanguages.xml",
-                 pathBase + "sitemapmultilanguages.xml",
+                 "sitemapmultilanguages.xml",
                  new { controller = "MultiLanguageSitemap", action = "SitemapXml" });
 
             endpointRouteBuilder.MapControllerRoute("sitemapmultilanguages-indexed.xml",
-                 pathBase + "sitemapmultilanguages-{Id:min(0)}.xml",
+                 "sitemapmultilanguages-{Id:min(0)}.xml",
                  new { controller = "MultiLanguageSitemap", action = "SitemapXml" });
         }
 

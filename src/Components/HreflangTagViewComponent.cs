@@ -70,9 +70,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Components
                 hostUri = store.Url.Replace(@"https://", "").Replace(@"http://", "");
             }
 
-            var storeUrl = $"{protocol}://{hostUri}{pathBaseUri}/";
-
-            return storeUrl;
+            return $"{protocol}://{hostUri}{pathBaseUri}/";
         }
         #endregion
 

@@ -92,7 +92,7 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Components
             }
             var currentStore = await _storeContext.GetCurrentStoreAsync();
             var sb = new System.Text.StringBuilder();
-            var list = new Dictionary<string, string>();
+            var hreflangUrls = new Dictionary<string, string>();
             var languages = await _languageService.GetAllLanguagesAsync(storeId: currentStore.Id);
             if (languages.Count == 1)
             {
@@ -101,15 +101,15 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Components
                 {
                     logMessage.AppendLine("Only one language, using raw path");
                 }
-                list.Add(Constants.XdefaultLanguage, HttpContext.Request.Path.Value);
+                hreflangUrls.Add(Constants.XdefaultLanguage, HttpContext.Request.Path.Value);
             }
             else
             {
                 //many languages use manage it
-                var defaultLanguage = currentStore.DefaultLanguageId;
-                if (defaultLanguage == 0)
+                var defaultLanguageId = currentStore.DefaultLanguageId;
+                if (defaultLanguageId == 0)
                 {
-                    defaultLanguage = languages.FirstOrDefault()?.Id ?? 0;
+                    defaultLanguageId = languages.FirstOrDefault()?.Id ?? 0;
                 }
                 if (_isDebugMode)
                 {
@@ -147,14 +147,14 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Components
                                 storeUrl = storeUrl.AddLanguageSeoCodeToUrl(Request.PathBase, false, lang);
                             }
                             var seoCode = lang.LanguageCulture.GetLanguage();
-                            if (!list.ContainsKey(seoCode))
+                            if (!hreflangUrls.ContainsKey(seoCode))
                             {
                                 storeUrl = storeUrl.Substring(1); //remove "/" from start, it's added later
-                                if (lang.Id == defaultLanguage)
+                                if (lang.Id == defaultLanguageId)
                                 {
-                                    list.Add(Constants.XdefaultLanguage, storeUrl);
+                                    hreflangUrls.Add(Constants.XdefaultLanguage, storeUrl);
                                 }
-                                list.Add(seoCode, storeUrl);
+                                hreflangUrls.Add(seoCode, storeUrl);
                                 if (_isDebugMode)
                                 {
                                     logMessage.AppendLine($"{seoCode} : {storeUrl}");
@@ -183,34 +183,34 @@ namespace MelveVo.Plugin.Misc.MultiLanguageSitemap.Components
                             if (!string.IsNullOrWhiteSpace(storeUrl))
                             {
                                 var seoCode = lang.LanguageCulture.GetLanguage();
-                                if (!list.ContainsKey(seoCode))
+                                if (!hreflangUrls.ContainsKey(seoCode))
                                 {
                                     storeUrl = storeUrl.Substring(1); //remove "/" from start, it's added later
-                                    if (lang.Id == defaultLanguage)
+                                    if (lang.Id == defaultLanguageId)
                                     {
-                                        list.Add(Constants.XdefaultLanguage, storeUrl);
+                                        hreflangUrls.Add(Constants.XdefaultLanguage, storeUrl);
                                     }
-                                    list.Add(seoCode, storeUrl);
+                                    hreflangUrls.Add(seoCode, storeUrl);
                                 }
                             }
                         }
                     }
                     else
                     {
-                        list.Add(Constants.XdefaultLanguage, rawUrl);
+                        hreflangUrls.Add(Constants.XdefaultLanguage, rawUrl);
                     }
                 }
                 // check for urls repeated across languages
-                if (list.GroupBy(x => x.Value).Where(x => x.Count() > 1).Count() > 1)
+                if (hreflangUrls.GroupBy(x => x.Value).Where(x => x.Count() > 1).Count() > 1)
                 {
                     //primary error disable it, we need to revert back
-                    list.Clear();
-                    list.Add(Constants.XdefaultLanguage, HttpContext.Request.Path);
+                    hreflangUrls.Clear();
+                    hreflangUrls.Add(Constants.XdefaultLanguage, HttpContext.Request.Path);
                 }
             }
             
             var storeSourceUrl = await GetHostUrl();
-            foreach (var l in list)
+            foreach (var l in hreflangUrls)
             {
                 var url = l.Value;
                 if (url.StartsWith(@"/")) { url = url.Substring(1); }
